@@ -294,6 +294,20 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.BootLoader
 			}
 		}
 
+		// Queued by TpuPopupFinished: restarts the controller, whose dropped connection resets the pendant
+		void Restart(object data)
+		{
+			try
+			{
+				if (_bootServer != null)
+					_bootServer.Restart();
+			}
+			catch (Exception e)
+			{
+				Log.Exception(e);
+			}
+		}
+
 		protected override void Dispose(bool disposing)
 		{
 			if (disposing && (components != null))

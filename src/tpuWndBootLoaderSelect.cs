@@ -9,7 +9,6 @@ using DRAVEVIO.Robotics.Paint.Logging;
 using DRAVEVIO.Robotics.Paint.Resources;
 using DRAVEVIO.Robotics.Paint.TPU.Controls;
 using DRAVEVIO.Robotics.Paint.TPU.Controls.Internal;
-using DRAVEVIO.Robotics.Paint.TPU.Controls.Internal.TpuGuiBase;
 
 namespace DRAVEVIO.Robotics.Paint.TPU.Screens.BootLoader
 {
