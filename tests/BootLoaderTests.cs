@@ -79,6 +79,12 @@ namespace TpuBootLoader.Tests
 			return (T)m_application.ActiveWindow;
 		}
 
+		// The grid is built before the window shows.
+		TpuGrid OpenSystemScreen()
+		{
+			return (TpuGrid)Open<TpuWndBootLoaderSelect>("System").Controls["gridData"];
+		}
+
 		void Press(string shortcut)
 		{
 			((Button)m_application.Controls.OfType<TpuShortcutBar>().Single().Controls[shortcut]).PerformClick();
@@ -201,8 +207,8 @@ namespace TpuBootLoader.Tests
 		public void SystemSelectsDeselectsAndShowsTheChoiceAfterBack()
 		{
 			Start("Alpha", "Beta");
-			TpuGrid grid = (TpuGrid)Open<TpuWndBootLoaderSelect>("System").Controls["gridData"];
-			WaitFor(() => grid.Items.Rows == 3);
+			TpuGrid grid = OpenSystemScreen();
+			Assert.Equal(3, grid.Items.Rows);
 			grid.Row = 2;
 			Press("Select");
 			WaitFor(() => m_controller.GetSelectedSystem() == "Beta" && grid.Items[0, 2].ImageIndex == 1);
@@ -219,8 +225,8 @@ namespace TpuBootLoader.Tests
 		public void SystemDeleteRemovesTheFolderAndTheRow()
 		{
 			Start("Alpha", "Beta");
-			TpuGrid grid = (TpuGrid)Open<TpuWndBootLoaderSelect>("System").Controls["gridData"];
-			WaitFor(() => grid.Items.Rows == 3);
+			TpuGrid grid = OpenSystemScreen();
+			Assert.Equal(3, grid.Items.Rows);
 			grid.Row = 2;
 			Press("Delete");
 			Assert.Equal("Delete the system Beta?", Popup().Text);
@@ -234,7 +240,7 @@ namespace TpuBootLoader.Tests
 		public void DeleteOnNoSystemsInstalledAsksNothing()
 		{
 			Start();
-			TpuGrid grid = (TpuGrid)Open<TpuWndBootLoaderSelect>("System").Controls["gridData"];
+			TpuGrid grid = OpenSystemScreen();
 			Assert.Equal("No systems installed", grid.Items[0, 1].Text);
 			Press("Delete");
 			Pump();
