@@ -16,6 +16,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.BootLoader
 		internal enum ReturnCode : uint
 		{
 			S_OK = 0x0000,
+			E_FAIL = 0x80004005,
 			SYS_CTRL_S_OK = 0x0048000,
 			SYS_CTRL_E_SUBNET_MASK = 0xC0048426,
 			SYS_CTRL_E_IP_ADDRESS = 0xC0048427,

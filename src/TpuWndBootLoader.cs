@@ -112,6 +112,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.BootLoader
 					}
 				}
 				while (!booted.WaitOne(1000, false));
+				booted.Close();
 				#endregion
 
 				return true;
@@ -312,6 +313,11 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.BootLoader
 		{
 			if (disposing && (components != null))
 				components.Dispose();
+			// The boot server and the scanner outlive this window, so their handlers are removed.
+			if (disposing && _bootServer != null)
+				_bootServer.ConnectionChanged -= new Handler<DRAVEVIO.Robotics.Paint.Controller.IRC5.BootServer.Controller, bool>(m_BootServer_ConnectionChanged);
+			if (disposing && _scanner != null)
+				_scanner.DroppedController -= new Handler<ControllerInfo>(m_Scanner_DroppedController);
 
 			base.Dispose(disposing);
 		}

@@ -192,8 +192,11 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.BootLoader
                     // so they never match and the selector values are always written.
                     if (!ipAdress.Equals(IpAdressLongToShort(tpuSelectorIpAddress.Value)) || !subnetMask.Equals(IpAdressLongToShort(tpuSelectorSubnet.Value)) || !gateway.Equals(IpAdressLongToShort(tpuSelectorGateway.Value)))
                     {
-                        Hr = _bootServer.SetLANAdapterIPConfig(IpAdressLongToShort(tpuSelectorIpAddress.Value), IpAdressLongToShort(tpuSelectorSubnet.Value), IpAdressLongToShort(tpuSelectorGateway.Value));
-                        Log.Msg(Log.Severity.TRACE_FUNCTION, this.GetType().ToString() + "::SetLANAdapterIPConfig, hr = " + Hr.ToString() + "value = " + ipAdress + " ," + subnetMask  + " ," + gateway);
+                        hr = _bootServer.SetLANAdapterIPConfig(IpAdressLongToShort(tpuSelectorIpAddress.Value), IpAdressLongToShort(tpuSelectorSubnet.Value), IpAdressLongToShort(tpuSelectorGateway.Value));
+                        // A failed method write above is kept, so the config write cannot hide it.
+                        if (Hr == (uint)ReturnCode.S_OK || Hr == (uint)ReturnCode.SYS_CTRL_S_OK)
+                            Hr = hr;
+                        Log.Msg(Log.Severity.TRACE_FUNCTION, this.GetType().ToString() + "::SetLANAdapterIPConfig, hr = " + hr.ToString() + "value = " + ipAdress + " ," + subnetMask  + " ," + gateway);
                     }
                 }
 
@@ -207,9 +210,9 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.BootLoader
                 Log.Exception(ex);
             }
 
-            // Reached only when an exception escapes the inner handlers, and reports zero in that
-            // case.
-            return uint.MinValue;
+            // Reached only when an exception escapes the inner handlers, and reports a failure in
+            // that case.
+            return (uint)ReturnCode.E_FAIL;
         }
 
 #endregion

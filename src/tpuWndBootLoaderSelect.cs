@@ -18,6 +18,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.BootLoader
     private TpuGrid gridData;
     private DRAVEVIO.Robotics.Paint.Controller.IRC5.BootServer.Controller m_BootServer;
     private System.ComponentModel.IContainer components;
+    private TpuPopupBase m_progressPopup;
 
 		#region Constructors/Destructors
 
@@ -303,7 +304,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.BootLoader
 
 					// Choosing the system that is already active toggles it off; any other row
 					// makes that system active.
-					if (system.Equals(m_BootServer.GetSelectedSystem()))
+					if (((string)system).Equals(m_BootServer.GetSelectedSystem(), StringComparison.OrdinalIgnoreCase))
             returnCode = m_BootServer.DeselectSystem();
           else
             returnCode = m_BootServer.SelectSystem(system as string);
@@ -348,9 +349,9 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.BootLoader
 				string system = (string)obj;
 				if (m_BootServer != null)
 				{
-					// The active system is deselected before removal; this comparison is
-					// case-sensitive, unlike the one in BuildGrid.
-					if (m_BootServer.GetSelectedSystem().Equals(system))
+					// The active system is deselected before removal; like BuildGrid, this ignores
+					// case.
+					if (m_BootServer.GetSelectedSystem().Equals(system, StringComparison.OrdinalIgnoreCase))
 						m_BootServer.DeselectSystem();
 					// The progress popup has no buttons, so it stays open until DeleteDone closes
 					// it.
@@ -374,8 +375,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.BootLoader
 				}
         else
           Log.Msg(Log.Severity.Critical, "" + this.GetType() + "::DeleteSystem(...):m_BootServer != null");
-				// Also reached after the finally block, so DeleteDone may be queued twice;
-				// FinishActivePopup does nothing when no popup is active.
+				// Also reached after the finally block, so DeleteDone may be queued twice; the
+				// second finds the progress popup already finished and does nothing.
 				this.BeginInvoke(new Handler(this.DeleteDone));
 			}
 			catch (Exception ex)
@@ -389,7 +390,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.BootLoader
 		#region _ShowPopup
 		void _ShowPopup(string message)
 		{	
-			this.TpuShowPopup(new TpuPopupMessage(message, Buttons.None, Buttons.None, null));
+			m_progressPopup = new TpuPopupMessage(message, Buttons.None, Buttons.None, null);
+			this.TpuShowPopup(m_progressPopup);
 		}
 		#endregion
 
@@ -398,7 +400,10 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.BootLoader
 		{
 			try
 			{
-				FinishActivePopup();
+				// Only the progress popup is finished, so a result popup shown with or after it stays.
+				if (m_progressPopup != null)
+					m_progressPopup.TpuFinishPopup();
+				m_progressPopup = null;
 			}
 			catch (Exception ex)
 			{				

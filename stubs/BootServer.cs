@@ -101,10 +101,16 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.BootServer
 		}
 
 		#region Connection
-		public bool Connect()
+		// A call to a controller that does not answer fails in the transport.
+		static void Reach()
 		{
 			if (!Directory.Exists(Folder))
 				throw new TransportException("The controller does not answer: there is no folder " + Folder);
+		}
+
+		public bool Connect()
+		{
+			Reach();
 			m_restarted = false;
 			if (!m_connected)
 			{
@@ -171,18 +177,21 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.BootServer
 		#region LAN adapter
 		public uint GetLANAdapterIPMethod(ref LANAdapterMethod method)
 		{
+			Reach();
 			method = m_method;
 			return SYS_CTRL_S_OK;
 		}
 
 		public uint SetLANAdapterIPMethod(LANAdapterMethod method)
 		{
+			Reach();
 			m_method = method;
 			return SYS_CTRL_S_OK;
 		}
 
 		public uint GetLANAdapterIPConfig(out string ipAddress, out string subnetMask, out string gateway)
 		{
+			Reach();
 			ipAddress = m_ipAddress;
 			subnetMask = m_subnetMask;
 			gateway = m_gateway;
@@ -203,6 +212,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.BootServer
 		// A fixed address must be a host of its subnet and differ from the gateway.
 		public uint SetLANAdapterIPConfig(string ipAddress, string subnetMask, string gateway)
 		{
+			Reach();
 			if (m_method == LANAdapterMethod.BOOTSERVER_LAN_ADAPTER_FIXED_IP)
 			{
 				uint address, mask;

@@ -30,9 +30,12 @@ namespace TpuBootLoader.Tests
 		public BootLoaderTests()
 		{
 			Environment.SetEnvironmentVariable("BOOTSERVER_SYSTEMS", m_systems);
+			// The controller answers while the reset runs; each test makes the folder again.
+			Directory.CreateDirectory(m_systems);
 			m_controller.DeselectSystem();
 			m_controller.SetLANAdapterIPMethod(LANAdapterMethod.BOOTSERVER_LAN_ADAPTER_NO_IP_ADDRESS);
 			m_controller.SetLANAdapterIPConfig("0.0.0.0", "255.255.255.0", "0.0.0.0");
+			Directory.Delete(m_systems);
 		}
 
 		public void Dispose()
@@ -191,6 +194,17 @@ namespace TpuBootLoader.Tests
 			Assert.Equal(Popup().Text, TpuBootloaderBase.FormatRobReturnCode(0xC0048426));
 		}
 
+		// OK runs the save at once; the boot screen shows Hr.
+		[Fact]
+		public void NetworkReportsASaveThatFailsInTheTransport()
+		{
+			Start();
+			TpuWndBootLoaderNetwork network = Open<TpuWndBootLoaderNetwork>("Network");
+			Directory.Delete(m_systems);
+			Press("OK");
+			Assert.Equal("The operation failed.", TpuBootloaderBase.FormatRobReturnCode(network.Hr));
+		}
+
 		[Fact]
 		public void NetworkWithoutChangeWritesNothing()
 		{
@@ -234,6 +248,20 @@ namespace TpuBootLoader.Tests
 			WaitFor(() => grid.Items.Rows == 2 && m_application.ActivePopup == null);
 			Assert.Equal("Alpha", grid.Items[0, 1].Text);
 			Assert.False(Directory.Exists(Path.Combine(m_systems, "Beta")));
+		}
+
+		[Fact]
+		public void SystemDeleteKeepsTheControllersRefusalOpen()
+		{
+			Start("Alpha", "Beta");
+			OpenSystemScreen().Row = 2;
+			Press("Delete");
+			Directory.Delete(Path.Combine(m_systems, "Beta"));
+			Answer("Yes");
+			Pump();
+			Assert.Equal("The system is not installed.", Popup().Text);
+			Answer("Close");
+			Assert.Null(m_application.ActivePopup);
 		}
 
 		[Fact]
