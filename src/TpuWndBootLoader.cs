@@ -177,9 +177,6 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.BootLoader
 					lblSelectedSystem.Text = String.Format(this.GetString("SelectedSystem"), system);
 
 					string iPAddress, subnetMask, gateway, macAddress;
-					// Set beforehand so the label shows an empty address if the call throws before
-					// assigning it.
-					iPAddress = String.Empty;
 					_bootServer.GetLANAdapterInfo(out iPAddress, out subnetMask, out gateway, out macAddress);
 					lblIpAddress.Text = String.Format(this.GetString("ControllerIPaddress"), iPAddress);
 				}

@@ -290,9 +290,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.BootLoader
                 Log.Exception(ex);
             }
 
-            {
-                return "";
-            }
+            return "";
         }
 
         private string IpAdressLongToShort(string ip)

@@ -78,8 +78,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.BootLoader
 
 					#region Delete SyStem
 					case "Delete":
-						string system = string.Empty;
-						system = this.GetSelection();
+						string system = this.GetSelection();
 						// An empty selection means the header row, the placeholder row or no row
 						// is selected, so no confirmation is shown.
 						if (system.Length > 0)
@@ -238,7 +237,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.BootLoader
             foreach (string system in list)
             {
               row = gridData.Items.AddRow() - 1;
-              gridData.Items[0, row].Text = system.ToString();
+              gridData.Items[0, row].Text = system;
               gridData.Items[0, row].Tag = system;
 
               // The active system is matched ignoring case, so the green arrow (image 1) and the
@@ -300,7 +299,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.BootLoader
 			{
 				if (m_BootServer != null)
 				{
-					uint returnCode = 0;
+					uint returnCode;
 
 					// Choosing the system that is already active toggles it off; any other row
 					// makes that system active.
