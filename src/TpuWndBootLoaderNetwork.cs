@@ -52,10 +52,10 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.BootLoader
                 string subnetMask = string.Empty;
                 string gateway = string.Empty;
 
-                uint hr = 0x00;
+                uint hr;
                 // Reset so a result left over from an earlier use of this screen is not reported
                 // again.
-                Hr = 0x00;
+                Hr = (uint)ReturnCode.S_OK;
 
                 LANAdapterMethod lanAdapterMethod = new LANAdapterMethod();
                 hr = _bootServer.GetLANAdapterIPMethod(ref lanAdapterMethod);
@@ -128,7 +128,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.BootLoader
             string subnetMask = string.Empty;
             string gateway = string.Empty;
 
-            uint hr = 0x00;
+            uint hr;
             // Keeps the enum's default value if none of the three radio buttons is checked.
             LANAdapterMethod lanAdapterMethod = new LANAdapterMethod();
 
@@ -201,7 +201,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.BootLoader
                 }
 
                 // Hr changes only when a write happened. Otherwise it still holds whatever it had
-                // before, which is zero after TpuActivate.
+                // before, which is S_OK after TpuActivate.
                 return Hr;
             }
 
@@ -239,8 +239,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.BootLoader
 
                 TpuFinishWindow();
 
-                // Cancel reports zero, whatever an earlier OK may have stored in Hr.
-                Hr = 0x00;
+                // Cancel reports S_OK, whatever an earlier OK may have stored in Hr.
+                Hr = (uint)ReturnCode.S_OK;
 
                 break;
             }
