@@ -60,13 +60,13 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.BootLoader
 
 					// Subscribed only on first initialization, so repeated calls do not add the
 					// handler twice.
-					_bootServer.ConnectionChanged += new Handler<DRAVEVIO.Robotics.Paint.Controller.IRC5.BootServer.Controller, bool>(m_BootServer_ConnectionChanged);
+					_bootServer.ConnectionChanged += new Handler<DRAVEVIO.Robotics.Paint.Controller.IRC5.BootServer.Controller, bool>(_bootServer_ConnectionChanged);
 
 					_scanner = new Scanner();
 					_scanner.Scan();
 					// Subscribed after Scan() starts, so a drop reported during the Scan() call
 					// itself is not handled here.
-					_scanner.DroppedController += new Handler<ControllerInfo>(m_Scanner_DroppedController);
+					_scanner.DroppedController += new Handler<ControllerInfo>(_scanner_DroppedController);
 				}
 
 				// The event is only set and read on this thread; it serves as the loop flag and
@@ -124,7 +124,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.BootLoader
 			}
 		}
 
-		void m_Scanner_DroppedController(ControllerInfo sender)
+		void _scanner_DroppedController(ControllerInfo sender)
 		{
 			// Only a drop of the controller this screen is connected to resets the hardware; other
 			// controllers found by the scanner are ignored.
@@ -141,7 +141,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.BootLoader
 			}
 		}
 
-		void m_BootServer_ConnectionChanged(DRAVEVIO.Robotics.Paint.Controller.IRC5.BootServer.Controller sender, bool value)
+		void _bootServer_ConnectionChanged(DRAVEVIO.Robotics.Paint.Controller.IRC5.BootServer.Controller sender, bool value)
 		{
 			try
 			{
@@ -312,9 +312,9 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.BootLoader
 				components.Dispose();
 			// The boot server and the scanner outlive this window, so their handlers are removed.
 			if (disposing && _bootServer != null)
-				_bootServer.ConnectionChanged -= new Handler<DRAVEVIO.Robotics.Paint.Controller.IRC5.BootServer.Controller, bool>(m_BootServer_ConnectionChanged);
+				_bootServer.ConnectionChanged -= new Handler<DRAVEVIO.Robotics.Paint.Controller.IRC5.BootServer.Controller, bool>(_bootServer_ConnectionChanged);
 			if (disposing && _scanner != null)
-				_scanner.DroppedController -= new Handler<ControllerInfo>(m_Scanner_DroppedController);
+				_scanner.DroppedController -= new Handler<ControllerInfo>(_scanner_DroppedController);
 
 			base.Dispose(disposing);
 		}

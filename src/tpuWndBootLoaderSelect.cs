@@ -76,7 +76,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.BootLoader
 						break;
 					#endregion
 
-					#region Delete SyStem
+					#region Delete System
 					case "Delete":
 						string system = this.GetSelection();
 						// An empty selection means the header row, the placeholder row or no row

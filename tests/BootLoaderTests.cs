@@ -150,7 +150,7 @@ namespace TpuBootLoader.Tests
 		public void OnlyTheConnectedControllerDroppingResetsThePendant()
 		{
 			Start();
-			MethodInfo dropped = typeof(TpuWndBootLoader).GetMethod("m_Scanner_DroppedController", BindingFlags.NonPublic | BindingFlags.Instance);
+			MethodInfo dropped = typeof(TpuWndBootLoader).GetMethod("_scanner_DroppedController", BindingFlags.NonPublic | BindingFlags.Instance);
 			dropped.Invoke(m_application.ActiveWindow, new object[] { new ControllerInfo(Guid.NewGuid()) });
 			Pump();
 			Assert.False(m_application.IsDisposed);
